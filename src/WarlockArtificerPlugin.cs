@@ -128,7 +128,7 @@ namespace WarlockArtificer
                 //THE SKIN DEFINITION DATA
 
                 //Icon
-                TryCatchThrow("Icon", () => skin.icon = assetBundle.LoadAsset<Sprite>($@"Assets\SkinMods\WarlockArtificer\Icons\WarlockSkinDefinitionIcon.png"));
+                TryCatchThrow("Icon", () => skin.icon = assetBundle.LoadAsset<Sprite>(@"Assets\SkinMods\WarlockArtificer\Icons\WarlockSkinDefinitionIcon.png"));
                 //Name
                 skin.name = skinDefinitionName;
                 //Token
