@@ -76,17 +76,17 @@ namespace WarlockArtificer
         private static void Nothing(Action<SkinDef> orig, SkinDef self) { }
         private static void BodyCatalogInit()
         {
-            var SkinDefinitionAwake = typeof(SkinDef).GetMethod("Awake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var skinDefinitionAwake = typeof(SkinDef).GetMethod("Awake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             // While this hook is in place, SkinDef.Awake runs the empty Nothing hook instead of
             // the game's own Awake. CreateInstance then gives a blank SkinDef whose fields are
             // filled in afterwards. The hook is added and removed around this one call only.
-            HookEndpointManager.Add(SkinDefinitionAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
+            HookEndpointManager.Add(skinDefinitionAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
 
             AddMageBodyWarlockSkinDefinitionSkin();
 
             // This removes the hook with a new delegate built from the same static method. That
             // matches the one added above, so other SkinDef objects get their normal Awake again.
-            HookEndpointManager.Remove(SkinDefinitionAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
+            HookEndpointManager.Remove(skinDefinitionAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
         }
         private static void AddMageBodyWarlockSkinDefinitionSkin()
         {
