@@ -26,7 +26,7 @@ var language = new Language(new Dictionary<string, string>
 });
 language.LoadStrings();
 
-foreach (var skin in BodyCatalog.skins[BodyCatalog.FindBodyIndex(mageBody)])
+foreach (var skin in BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(mageBody)])
 {
     Console.WriteLine($"{skin.name} \"{language.GetStringByToken(skin.nameToken)}\"");
     Console.WriteLine($"  hides: {string.Join(", ", skin.gameObjectActivations.Where(a => !a.shouldActivate).Select(a => a.gameObject.name))}");

@@ -50,7 +50,7 @@ public class PluginTests
         var body = MageBody();
         Run(body);
 
-        var skins = BodyCatalog.skins[BodyCatalog.FindBodyIndex(body)];
+        var skins = BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(body)];
         Assert.Same(body.GetComponent<ModelLocator>().modelTransform.gameObject.GetComponent<ModelSkinController>().skins, skins);
         Assert.Equal(new[] { "Default", "WarlockSkinDefinition" }, skins.Select(s => s.name));
         var skin = skins[1];
